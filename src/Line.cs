@@ -3,11 +3,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using DRAVEVIO.Robotics.Controllers;
-using DRAVEVIO.Robotics.Tps.RapidAnalyzer;
 using DRAVEVIO.Robotics.Dcl;
-using DRAVEVIO.Robotics.Dcl.Resources;
 using DRAVEVIO.Robotics.Tps;
-using DRAVEVIO.Robotics.Tps.Resources;
 using NumGridSupp = DRAVEVIO.Robotics.Tps.Controls;
 
 namespace DRAVEVIO.Robotics.Tps.Controls

@@ -1,0 +1,173 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Threading;
+using DRAVEVIO.Robotics.Tps.Controls;
+using DRAVEVIO.Robotics.Tps.Settings;
+using Xunit;
+
+namespace RapidTextBoxTests
+{
+    public class RapidTextBoxTests
+    {
+        private const string Pose = "[[500,0,600],[0,0,1,0],[0,0,0,0],[9E9,9E9,9E9,9E9,9E9,9E9]]";
+
+        private static string[] Rows(int count, string format)
+        {
+            return Enumerable.Range(1, count).Select(i => string.Format(format, i)).ToArray();
+        }
+
+        [Fact]
+        public void SetTextShortensInlinePositionsAndExpandsTabs()
+        {
+            TestBox box = new TestBox().Show("MODULE M", "\tPROC main()", "\t\tMoveJ " + Pose + ", v1000, z50, tool0;");
+            Assert.Equal("        MoveJ *, v1000, z50, tool0;", box.GetText(3, 0, -1, true));
+            Assert.Equal("\t\tMoveJ " + Pose + ", v1000, z50, tool0;", box.GetText(3));
+        }
+
+        [Fact]
+        public void FourArgumentSetTextFormatsTheRestOnThePoolThread()
+        {
+            TestBox box = new TestBox();
+            box.SetText(string.Join("\n", Rows(80, "\tMoveJ " + Pose + ", v{0}, z50, tool0;")), 1, 80, true);
+            Assert.True(SpinWait.SpinUntil(() => box.GetText(80, 0, -1, true) == "    MoveJ *, v80, z50, tool0;", 5000));
+        }
+
+        [Fact]
+        public void RowsOutsideTheBufferAreRequestedAndAppendTextExtendsIt()
+        {
+            string[] rows = Rows(60, "\tWaitTime {0};");
+            TestBox box = new TestBox();
+            box.SetText(string.Join("\n", rows.Take(30)), 1, 1, 60, true, 1);
+            int requested = -1;
+            box.TextRequested += (sender, e) => requested = e.TopMostRow;
+            box.GoTo(40, -1);
+            Assert.Equal(40, requested);
+
+            box.AppendText(string.Join("\n", rows.Skip(30)) + "\n", 31);
+            requested = -1;
+            box.GoTo(40, -1);
+            Assert.Equal(-1, requested);
+            Assert.Equal(40, box.TopMostRow);
+            Assert.Equal("    WaitTime 45;", box.GetText(45, 0, -1, true));
+        }
+
+        [Fact]
+        public void ScrollingAndPagingStayWithinTheScrollRows()
+        {
+            TestBox box = new TestBox().Show(Rows(60, "\tWaitTime {0};"));
+            box.MinScrollRow = 3;
+            List<int> navigated = new List<int>();
+            box.TextNavigation += (sender, e) => navigated.Add(e.Row);
+            int page = box.NoOfEditorRows + 1;
+            int max = box.MaxScrollRow;
+            Assert.Equal(60 - box.NoOfEditorRows + 1, max);
+
+            box.GoTo(55, -1);
+            Assert.Equal(max, box.TopMostRow);
+            box.ScrollDown(1);
+            Assert.Equal(max, box.TopMostRow);
+            box.PageUp();
+            Assert.Equal(max - page, box.TopMostRow);
+            box.ScrollUp(1);
+            Assert.Equal(max - page - 1, box.TopMostRow);
+            box.PageDown();
+            Assert.Equal(max - 1, box.TopMostRow);
+            box.ScrollUp(100);
+            Assert.Equal(3, box.TopMostRow);
+            Assert.Equal(new[] { max, max, max - page, max - page - 1, max - 1, 3 }, navigated);
+        }
+
+        [Fact]
+        public void ZoomChangesTheFontAndAClickOnZoomIsKeptForTheNextBox()
+        {
+            TestBox box = new TestBox().Show(Rows(60, "\tWaitTime {0};"));
+            float size = box.Font.Size;
+            int editorRows = box.NoOfEditorRows;
+            box.ZoomOut();
+            Assert.Equal(size - 2, box.Font.Size);
+            Assert.True(box.NoOfEditorRows > editorRows);
+            box.ZoomIn();
+            Assert.Equal(size, box.Font.Size);
+            try
+            {
+                box.PaintToBitmap();
+                box.ClickAt(box.Width - 140, 25);
+                Assert.Equal(size + 2, box.Font.Size);
+                Assert.Equal(size + 2, new TestBox().Font.Size);
+            }
+            finally
+            {
+                new FPUserSysSettings().RapidEditorFontIndex = 5;
+            }
+        }
+
+        [Fact]
+        public void AClickReportsTheRowAndBothColumns()
+        {
+            TestBox box = new TestBox().Show("MODULE M", "\t\tMoveJ " + Pose + ", v1000, z50, tool0;");
+            TextPositionClickedEventArgs clicked = null;
+            box.TextPositionClicked += (sender, e) => clicked = e;
+            box.PaintToBitmap();
+            int column = "        MoveJ *, v1000, z50, ".Length;
+            box.ClickAt(box.ColumnX(column), (int)(box.Cell.Height * 1.5));
+            Assert.Equal(2, clicked.OriginalRow);
+            Assert.Equal(column, clicked.ColumnInfo.FormatIndex);
+            Assert.Equal(box.GetText(2).IndexOf("tool0"), clicked.ColumnInfo.OrginalIndex);
+        }
+
+        [Fact]
+        public void SelectionAndTextRanges()
+        {
+            TestBox box = new TestBox().Show("MODULE M", "\tPROC main()", "\t\tWaitTime 1;", "\tENDPROC");
+            Color selected = box.Settings.SelectedText.BackColor;
+            Assert.True(box.SelectTextRange(2, 1, 3, 5));
+            Bitmap bmp = box.PaintToBitmap();
+            Assert.False(TestBox.Has(bmp, selected, box.RowBand(0, 0, box.Width)));
+            Assert.True(TestBox.Has(bmp, selected, box.RowBand(1, 0, box.Width)));
+            Assert.True(TestBox.Has(bmp, selected, box.RowBand(2, 0, box.Width)));
+            Assert.False(TestBox.Has(bmp, selected, box.RowBand(3, 0, box.Width)));
+
+            box.ClearSelection();
+            Assert.False(TestBox.Has(box.PaintToBitmap(), selected, box.ClientRectangle));
+            Assert.False(box.SelectTextRange(3, 5, 3, 2));
+
+            Assert.Equal("PROC main()\n\t\tWait", box.GetTextRange(2, 1, 3, 5, false));
+            Assert.Equal("WaitTime", box.GetText(3, 2, 9, false));
+            Assert.Equal("\t\t", box.GetLineIndent(3));
+        }
+
+        [Fact]
+        public void PointersAndSyntaxErrorsAreDrawnAtTheirRows()
+        {
+            TestBox box = new TestBox().Show("MODULE M", "\tPROC main()", "\t\tWaitTime 1;", "\tENDPROC", "ENDMODULE");
+            box.SetProgramPointer(3);
+            box.SetMotionPointer(4);
+            box.SetSyntaxError(2);
+            Bitmap bmp = box.PaintToBitmap();
+            Assert.True(TestBox.Has(bmp, Color.Orange, box.RowBand(2, 10, 27)));
+            Assert.False(TestBox.Has(bmp, Color.Orange, box.RowBand(3, 10, 27)));
+            Assert.True(TestBox.Has(bmp, Color.Purple, box.RowBand(3, 0, 10)));
+            Assert.True(TestBox.Has(bmp, Color.Red, box.RowBand(1, 27, box.Width)));
+            Assert.False(TestBox.Has(bmp, Color.Red, box.RowBand(2, 27, box.Width)));
+
+            box.ClearProgramCounters();
+            box.ClearSyntaxErrors();
+            bmp = box.PaintToBitmap();
+            Assert.False(TestBox.Has(bmp, Color.Orange, box.ClientRectangle));
+            Assert.False(TestBox.Has(bmp, Color.Red, box.ClientRectangle));
+        }
+
+        [Fact]
+        public void AHiddenArgumentIsLeftOutAndAClickMapsPastIt()
+        {
+            TestBox box = new TestBox().Show("MODULE M", "\t\tMoveL p10, v500, z50, tool0;");
+            Assert.Equal("        MoveL p10, v500, tool0;", box.GetText(2, 0, -1, true));
+            TextPositionClickedEventArgs clicked = null;
+            box.TextPositionClicked += (sender, e) => clicked = e;
+            box.PaintToBitmap();
+            box.ClickAt(box.ColumnX("        MoveL p10, v500, ".Length), (int)(box.Cell.Height * 1.5));
+            Assert.Equal(box.GetText(2).IndexOf("tool0"), clicked.ColumnInfo.OrginalIndex);
+        }
+    }
+}
