@@ -70,6 +70,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 _iRpdTxtSettings = iRpdTxtSettings;
                 _iRpdTxtAppInfo = iRpdTxtAppInfo;
+                _bKeyWords = !string.IsNullOrEmpty(iRpdTxtSettings.KeyWordPattern);
                 _nRowNumber = orgRow;
                 _orgText = orgText;
                 _fText = _orgText;

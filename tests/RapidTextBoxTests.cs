@@ -138,6 +138,25 @@ namespace RapidTextBoxTests
         }
 
         [Fact]
+        public void KeywordsAndCommentsAreColouredAlsoBesideASelection()
+        {
+            TestBox box = new TestBox().Show("MODULE M", "\t! Picks a part", "\tPROC main()", "\t\tWaitTime 1;");
+            Color keyword = box.Settings.KeyWordColor, comment = box.Settings.CommentColor;
+            Bitmap bmp = box.PaintToBitmap();
+            Assert.True(TestBox.Has(bmp, keyword, box.RowBand(0, 27, box.Width)));
+            Assert.True(TestBox.Has(bmp, comment, box.RowBand(1, 27, box.Width)));
+            Assert.False(TestBox.Has(bmp, keyword, box.RowBand(1, 27, box.Width)));
+            Assert.False(TestBox.Has(bmp, keyword, box.RowBand(3, 27, box.Width)));
+
+            Assert.True(box.SelectTextRange(3, 6, 3, 9));
+            bmp = box.PaintToBitmap();
+            Assert.True(TestBox.Has(bmp, box.Settings.SelectedText.BackColor, box.RowBand(2, 27, box.Width)));
+            Assert.True(TestBox.Has(bmp, keyword, box.RowBand(2, 27, box.Width)));
+            box.ClearSelection();
+            Assert.True(TestBox.Has(box.PaintToBitmap(), keyword, box.RowBand(2, 27, box.Width)));
+        }
+
+        [Fact]
         public void PointersAndSyntaxErrorsAreDrawnAtTheirRows()
         {
             TestBox box = new TestBox().Show("MODULE M", "\tPROC main()", "\t\tWaitTime 1;", "\tENDPROC", "ENDMODULE");
