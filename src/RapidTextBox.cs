@@ -1497,6 +1497,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				release = SyncRequest();
 				_txtBuffer.AppendBuffer(text, nStartRow);
+				HideLines(_txtBuffer.ToString());
 				SetLineProperties(_nStartRow, -1, false);
 			}
 			catch(Exception exc)
@@ -1537,6 +1538,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					_selLines.Clear();
 				}
 				_txtBuffer.FillBuffer(text, _nStartRow);
+				HideLines(_txtBuffer.ToString());
 				SetMaxScrollRow();
 				SetLineProperties(_nStartRow, -1, false);
 			}
@@ -1575,6 +1577,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					_selLines.Clear();
 				}
 				_txtBuffer.FillBuffer(text, nStartRow);
+				HideLines(_txtBuffer.ToString());
 				SetMaxScrollRow(_nStartRow);
 				SetLineProperties(_nStartRow, _nStartRow + NoOfEditorRows, true);
 			} // try

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using DRAVEVIO.Robotics.Tps.Controls;
 using DRAVEVIO.Robotics.Tps.Settings;
+using RapidViewExample;
 using Xunit;
 
 namespace RapidTextBoxTests
@@ -154,6 +155,31 @@ namespace RapidTextBoxTests
             Assert.True(TestBox.Has(bmp, keyword, box.RowBand(2, 27, box.Width)));
             box.ClearSelection();
             Assert.True(TestBox.Has(box.PaintToBitmap(), keyword, box.RowBand(2, 27, box.Width)));
+        }
+
+        private static readonly string[] Header = { "%%%", "  VERSION:1", "  LANGUAGE:ENGLISH", "%%%" };
+
+        [Fact]
+        public void LinesMatchingTheHiddenPatternAreSkipped()
+        {
+            string[] rows = Header.Concat(new[] { "MODULE M" }).Concat(Rows(30, "\tWaitTime {0};")).ToArray();
+            TestBox box = new TestBox().Show(rows);
+            TestBox shown = new TestBox(new RapidSettings { HideText = false }).Show(rows);
+            Assert.Equal(new[] { false, false, false, false, true }, Enumerable.Range(1, 5).Select(box.IsLineVisible));
+            Assert.True(shown.IsLineVisible(2));
+            Assert.Equal(shown.BottonMostRow + 4, box.BottonMostRow);
+            box.GoTo(2, -1);
+            Assert.Equal(5, box.TopMostRow);
+        }
+
+        [Fact]
+        public void AppendedLinesAreHiddenTheSameWay()
+        {
+            string[] rows = Header.Concat(Rows(20, "\tWaitTime {0};")).Concat(Header).Concat(Rows(10, "\tWaitTime {0};")).ToArray();
+            TestBox box = new TestBox();
+            box.SetText(string.Join("\n", rows.Take(20)) + "\n", 1, 1, rows.Length, true, 1);
+            box.AppendText(string.Join("\n", rows.Skip(20)) + "\n", 21);
+            Assert.Equal(new[] { false, true, true, false, false, false, true }, new[] { 4, 5, 24, 25, 26, 28, 29 }.Select(box.IsLineVisible));
         }
 
         [Fact]
