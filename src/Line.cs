@@ -322,6 +322,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                     {
                                         HiddenArgumentsText();
                                     }
+                                    else if (CheckMultiLineText())
+                                    {
+                                        IsMultiLineText = true;
+                                        HiddenArgumentsText();
+                                    }
 
 
                                 }

@@ -214,5 +214,16 @@ namespace RapidTextBoxTests
             box.ClickAt(box.ColumnX("        MoveL p10, v500, ".Length), (int)(box.Cell.Height * 1.5));
             Assert.Equal(box.GetText(2).IndexOf("tool0"), clicked.ColumnInfo.OrginalIndex);
         }
+
+        [Fact]
+        public void ContinuationLinesOfAnInstructionHideTheirArgumentsToo()
+        {
+            TestBox box = new TestBox().Show("\tMoveL p10, v500,", "\t\tz50, tool0;", "\tMoveL p10, v500, z50, tool0;", "\tMoveL p20, v500;", "\t\tz50, tool0;");
+            string continued = box.GetText(2, 0, -1, true);
+            Assert.DoesNotContain("z50", continued);
+            Assert.EndsWith(" tool0;", continued);
+            Assert.Equal("    MoveL p10, v500, tool0;", box.GetText(3, 0, -1, true));
+            Assert.Equal("        z50, tool0;", box.GetText(5, 0, -1, true));
+        }
     }
 }
