@@ -288,8 +288,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         
 
         /// <summary>
-        /// Resets the formatting state; the next DoFormatting rebuilds display text, fragments and
-        /// the column map. Fragments must already exist.
+        /// Resets the formatting state and what was derived from the old text; the next
+        /// DoFormatting rebuilds display text, fragments, the column map, the line info and the
+        /// hidden arguments. Fragments must already exist.
         /// </summary>
         public void ChangeText(string text)
         {
@@ -298,6 +299,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             _bFormatted = false;
             _lineFragements.Clear();
             _modfiedTextRanges = null;
+            _info = null;
+            _hideArgInfo = null;
+            IsHiddenArgumentsText = IsMultiLineText = IsComment = IsDeclaration = false;
         }
 
         public void DoFormatting()

@@ -225,5 +225,15 @@ namespace RapidTextBoxTests
             Assert.Equal("    MoveL p10, v500, tool0;", box.GetText(3, 0, -1, true));
             Assert.Equal("        z50, tool0;", box.GetText(5, 0, -1, true));
         }
+
+        [Fact]
+        public void ReplaceLineShowsTheNewTextWithTheArgumentStillHidden()
+        {
+            TestBox box = new TestBox().Show("MODULE M", "\tMoveL p10, v500, fine, tool0;", "\t! MoveL p10, v500, z50, tool0;");
+            box.ReplaceLine("\tMoveL p20, v200, z10, tool0;", 2);
+            Assert.Equal("    MoveL p20, v200, tool0;", box.GetText(2, 0, -1, true));
+            box.ReplaceLine("\tMoveL p30, v100, z50, tool0;", 3);
+            Assert.Equal("    MoveL p30, v100, tool0;", box.GetText(3, 0, -1, true));
+        }
     }
 }
