@@ -1595,9 +1595,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		/// Formats only the rows currently on screen, then formats the rest of the buffer on a pool
 		/// thread. It busy-waits until that thread clears _bBgTreadStarted, so the caller blocks
 		/// until every line in the buffer has been formatted. The flag is set only after
-		/// SetLineProperties has queued the work item, and the mutex is still held here. The pool
-		/// thread can therefore only finish because SetLineProperties takes the mutex through
-		/// SyncRequest, which is re-entrant for the owning thread.
+		/// SetLineProperties has queued the work item, while the mutex is still held here. The
+		/// mutex is re-entrant only for the thread that owns it, so it is released for the pool
+		/// thread while this one waits, and taken again for what follows.
 		/// </summary>
 		public void ReflectChange()
 		{
@@ -1610,10 +1610,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				// blocking on the mutex held by this thread. That keeps it from clearing the flag
 				// before this line runs; otherwise the wait loop below would never end.
 				_bBgTreadStarted = true;
+				SyncRelease(release);
+				release = false;
 				while(_bBgTreadStarted)
 				{
 					Thread.Sleep(0);
 				}
+				release = SyncRequest();
 				// Rows above the top may have been hidden or reformatted by the change. Stepping
 				// back to the nearest visible predecessor lets GoTo re-anchor the view on a row
 				// that still shows.
@@ -1880,7 +1883,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				sr = p.X;
 				er = p.Y;
 				// Each call takes the control mutex itself. This thread therefore waits here until
-				// the thread that started it releases the mutex.
+				// the thread that started it releases the mutex (ReflectChange does so while it
+				// waits for this thread).
 				SetLineProperties(_txtBuffer.FirstLine.RowNumber, sr, false);
 				SetLineProperties(er, -1, false);
 				_bBgTreadStarted = false;

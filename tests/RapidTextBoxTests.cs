@@ -235,5 +235,18 @@ namespace RapidTextBoxTests
             box.ReplaceLine("\tMoveL p30, v100, z50, tool0;", 3);
             Assert.Equal("    MoveL p30, v100, tool0;", box.GetText(3, 0, -1, true));
         }
+
+        [Fact]
+        public void ReflectChangeReturnsWithEveryRowFormatted()
+        {
+            string[] rows = Rows(19, "\tWaitTime {0};").Concat(Header).Concat(Rows(30, "\tMoveJ " + Pose + ", v{0}, z50, tool0;")).ToArray();
+            TestBox box = new TestBox().Show(rows);
+            box.GoTo(24, -1);
+            box.ReplaceLine("\tWaitTime 99;", 2);
+            Assert.True(System.Threading.Tasks.Task.Run(() => box.ReflectChange()).Wait(5000));
+            Assert.Equal("    MoveJ *, v30, z50, tool0;", box.GetText(53, 0, -1, true));
+            Assert.Equal("    WaitTime 99;", box.GetText(2, 0, -1, true));
+            Assert.Equal(19, box.TopMostRow);
+        }
     }
 }
