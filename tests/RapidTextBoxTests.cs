@@ -21,9 +21,10 @@ namespace RapidTextBoxTests
         [Fact]
         public void SetTextShortensInlinePositionsAndExpandsTabs()
         {
-            TestBox box = new TestBox().Show("MODULE M", "\tPROC main()", "\t\tMoveJ " + Pose + ", v1000, z50, tool0;");
+            TestBox box = new TestBox().Show("MODULE M", "\tCONST robtarget p := " + Pose + ";", "\t\tMoveJ " + Pose + ", v1000, z50, tool0;");
             Assert.Equal("        MoveJ *, v1000, z50, tool0;", box.GetText(3, 0, -1, true));
             Assert.Equal("\t\tMoveJ " + Pose + ", v1000, z50, tool0;", box.GetText(3));
+            Assert.Equal("    CONST robtarget p := " + Pose + ";", box.GetText(2, 0, -1, true));
         }
 
         [Fact]
