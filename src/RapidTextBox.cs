@@ -1619,11 +1619,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				release = SyncRequest();
 				// Rows above the top may have been hidden or reformatted by the change. Stepping
 				// back to the nearest visible predecessor lets GoTo re-anchor the view on a row
-				// that still shows.
+				// that still shows; with none visible above, the view stays on its top row.
 				if(_nTopMostRow > 1)
 				{
 					Line topLine = _txtBuffer.GetVisiblePredecessor(_nTopMostRow);
-					GoTo(topLine.RowNumber, -1);
+					GoTo(topLine != null ? topLine.RowNumber : _nTopMostRow, -1);
 				}
 				else
 				{

@@ -248,6 +248,14 @@ namespace RapidTextBoxTests
             Assert.Equal("    MoveJ *, v30, z50, tool0;", box.GetText(53, 0, -1, true));
             Assert.Equal("    WaitTime 99;", box.GetText(2, 0, -1, true));
             Assert.Equal(19, box.TopMostRow);
+
+            box = new TestBox().Show(Header.Concat(Rows(30, "\tWaitTime {0};")).ToArray());
+            box.GoTo(1, -1);
+            Assert.Equal(5, box.TopMostRow);
+            box.ReplaceLine("\tWaitTime 99;", 13);
+            box.ReflectChange();
+            Assert.Equal(5, box.TopMostRow);
+            Assert.Equal("    WaitTime 99;", box.GetText(13, 0, -1, true));
         }
     }
 }
