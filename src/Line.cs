@@ -526,10 +526,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     throw new ArgumentOutOfRangeException("Start column has be larger than zero and less than lenght of text");
                 }
                 //adjust hiddenarguments for copy of hidden arguments
-                if (IsHiddenArgumentsText)
+                if (formatText && IsHiddenArgumentsText)
                 {
-                    // Copying from a line with hidden arguments moves the end left by all removed
-                    // characters.
+                    // Copying from the display text of a line with hidden arguments moves the end
+                    // left by all removed characters.
                     int subCount = HiddenRapidArgumentsInfo.GetTotalDeletedLength();
                     if (subCount != 0)
                     {//Copy Argument Value alone
@@ -826,7 +826,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 checkchar = true;
                                 check = true;
                             }
-                            else if ((!Char.IsControl(currentChar) || !Char.IsWhiteSpace(currentChar)))
+                            else if ((!Char.IsControl(currentChar) && !Char.IsWhiteSpace(currentChar)))
                             {
                                 check = true;
                             }
@@ -971,7 +971,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                     break;
                                 default:
                                     // After a full keyword, a following whitespace or control
-                                    // character stops replacement for the line.
+                                    // character stops replacement for the line. Any other
+                                    // character makes it a longer word, not a declaration.
                                     if ((Char.IsControl(currentChar) || Char.IsWhiteSpace(currentChar)))
                                     {
                                         _bReplace = false;
@@ -980,6 +981,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                     else
                                     {
                                         checkchar = false;
+                                        IsDeclaration = false;
                                     }
                                     break;
                             }

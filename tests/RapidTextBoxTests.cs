@@ -25,6 +25,11 @@ namespace RapidTextBoxTests
             Assert.Equal("        MoveJ *, v1000, z50, tool0;", box.GetText(3, 0, -1, true));
             Assert.Equal("\t\tMoveJ " + Pose + ", v1000, z50, tool0;", box.GetText(3));
             Assert.Equal("    CONST robtarget p := " + Pose + ";", box.GetText(2, 0, -1, true));
+
+            // Lines indented with spaces are still found to be comments or declarations.
+            box = new TestBox().Show("MODULE M", "  ! MoveL " + Pose + ", v500, z50, tool0;", "  VAR robtarget q := " + Pose + ";");
+            Assert.Equal(box.GetText(2), box.GetText(2, 0, -1, true));
+            Assert.Equal(box.GetText(3), box.GetText(3, 0, -1, true));
         }
 
         [Fact]
@@ -214,6 +219,7 @@ namespace RapidTextBoxTests
             box.PaintToBitmap();
             box.ClickAt(box.ColumnX("        MoveL p10, v500, ".Length), (int)(box.Cell.Height * 1.5));
             Assert.Equal(box.GetText(2).IndexOf("tool0"), clicked.ColumnInfo.OrginalIndex);
+            Assert.Equal("MoveL p10, v500, z50, tool0;", box.GetText(2, 2, box.GetText(2).Length - 1, false));
         }
 
         [Fact]
