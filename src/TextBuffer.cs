@@ -100,10 +100,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     _lnLastLine = ln;
                     ++j;
                 }
-                while (j < _iRpdTxtSettings.BufferSize && j < lines.Length -1);
-                // _nSize is one less than the lines added here, matching FillBuffer's j - 1; for
-                // example, 3 new lines raise it by 2.
-                _nSize += j - 1;
+                // As in FillBuffer, only a trailing separator's empty last element is dropped.
+                while (j < _iRpdTxtSettings.BufferSize && j < lines.Length - (text.EndsWith("\n") ? 1 : 0));
+                // Each added line raises _nSize by one, keeping FillBuffer's count less one.
+                _nSize += j;
+                // The texts are joined with a separator, so rows in ToString keep their numbers.
+                if (!_originalText.EndsWith("\n"))
+                {
+                    _originalText += "\n";
+                }
                 _originalText += text;
             }
             catch (Exception ex)
@@ -292,6 +297,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
                 _lnFirstLine = null;
                 _lnLastLine = null;
+                _nSize = 0;
                 _originalText = string.Empty;
             }
             catch (Exception ex)

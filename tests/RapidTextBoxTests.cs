@@ -182,10 +182,15 @@ namespace RapidTextBoxTests
         public void AppendedLinesAreHiddenTheSameWay()
         {
             string[] rows = Header.Concat(Rows(20, "\tWaitTime {0};")).Concat(Header).Concat(Rows(10, "\tWaitTime {0};")).ToArray();
-            TestBox box = new TestBox();
-            box.SetText(string.Join("\n", rows.Take(20)) + "\n", 1, 1, rows.Length, true, 1);
-            box.AppendText(string.Join("\n", rows.Skip(20)) + "\n", 21);
-            Assert.Equal(new[] { false, true, true, false, false, false, true }, new[] { 4, 5, 24, 25, 26, 28, 29 }.Select(box.IsLineVisible));
+            // Each text may end with a newline or not.
+            foreach (string end in new[] { "\n", string.Empty })
+            {
+                TestBox box = new TestBox();
+                box.SetText(string.Join("\n", rows.Take(20)) + end, 1, 1, rows.Length, true, 1);
+                box.AppendText(string.Join("\n", rows.Skip(20)) + end, 21);
+                Assert.Equal(new[] { false, true, true, false, false, false, true }, new[] { 4, 5, 24, 25, 26, 28, 29 }.Select(box.IsLineVisible));
+                Assert.Equal(rows[37], box.GetText(38));
+            }
         }
 
         [Fact]
