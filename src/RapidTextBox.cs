@@ -103,6 +103,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 							_pen.Dispose();
 						}
 						_pen = null;
+						if(_imageAttribute != null)
+						{
+							_imageAttribute.Dispose();
+						}
+						_imageAttribute = null;
 						DisposeFontArray();
 						if(_syncMut != null)
 						{
@@ -138,6 +143,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				_destRectZoomIn		= new Rectangle(Width - 110 - 55 - 4, 1 + g, 55, 50);
 				_destRectZoomOut	= new Rectangle(Width - 110 - 55 - 4, Height - 51, 55, 50);
 				_clientRect			= ClientRectangle;
+				// The off-screen bitmap grows with the control, so all of it is drawn.
+				if(_bmpOfScreen != null && (Width > _bmpOfScreen.Width || Height > _bmpOfScreen.Height))
+				{
+					Bitmap bmp = new Bitmap(Math.Max(Width, _bmpOfScreen.Width), Math.Max(Height, _bmpOfScreen.Height));
+					_gxBmpOfScreen.Dispose();
+					_bmpOfScreen.Dispose();
+					_bmpOfScreen = bmp;
+					_gxBmpOfScreen = Graphics.FromImage(_bmpOfScreen);
+				}
 				base.OnResize(e);
 				Invalidate();
 			}
@@ -433,7 +447,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				_bDebugPaneVisible = value;
 				if(_bDebugPaneVisible)
 				{
-					_nLeftMostColumn = _DEBUG_PANE_WIDTH;
+					_nLeftMostColumn = _nDebugPaneWidth;
 				}
 				else
 				{
@@ -483,8 +497,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		}
 
 		/// <summary>
-		/// Converts the pixel offset back to characters relative to the fixed pane width. The
-		/// division is integer division before rounding, so the result truncates.
+		/// Converts the pixel offset back to characters relative to the current pane width.
 		/// </summary>
 		public int LeftMostColumn
 		{
@@ -493,7 +506,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				int f = -1;
 				try
 				{
-					f = (int)Math.Round((double)((_nLeftMostColumn - _DEBUG_PANE_WIDTH) / _rpdAppInfo.TokenSizeInfo.Width), 0);
+					f = (int)Math.Round((double)((_nLeftMostColumn - _nDebugPaneWidth) / _rpdAppInfo.TokenSizeInfo.Width), 0);
 				}
 				catch(Exception exc)
 				{
@@ -512,10 +525,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				int lastCompletedLineRow = -1;
 				int f = -1;
-				if(_lnLastVsbl == null)
-				{
-					GetVisibleTextProperties(out _lnFirstVsbl, out _lnLastVsbl, out _nWidestRow, out lastCompletedLineRow);
-				}
+				GetVisibleTextProperties(out _lnFirstVsbl, out _lnLastVsbl, out _nWidestRow, out lastCompletedLineRow);
 				if(_lnLastVsbl != null)
 				{
 					if(_lnLastVsbl.RowNumber != lastCompletedLineRow && lastCompletedLineRow != -1)
@@ -1110,10 +1120,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					else
 					{
 						// An invisible top line makes GoTo recurse to the nearest visible
-						// neighbour, upward when scrolling up and not already at the max scroll
-						// row, otherwise downward. A neighbour that is also hidden cannot stop the
-						// recursion, because GetVisible* is asked for a visible line.
-						if(scrollUp && _nTopMostRow < _nMaxScrollRow)
+						// neighbour, upward when scrolling up or at the max scroll row, where a
+						// row further down would be clamped back, otherwise downward. A neighbour
+						// that is also hidden cannot stop the recursion, because GetVisible* is
+						// asked for a visible line.
+						if(scrollUp || _nTopMostRow >= _nMaxScrollRow)
 						{
 							Line visiblePredecessor = _txtBuffer.GetVisiblePredecessor(topLine.RowNumber);
 							GoTo(visiblePredecessor.RowNumber, col);
@@ -1528,7 +1539,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				if(bReset)
 				{
 					if(_bDebugPaneVisible)
-						_nLeftMostColumn = _DEBUG_PANE_WIDTH;
+						_nLeftMostColumn = _nDebugPaneWidth;
 					else
 						_nLeftMostColumn = 0;
 				}
@@ -1567,7 +1578,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				if(bReset)
 				{
 					if(_bDebugPaneVisible)
-						_nLeftMostColumn = _DEBUG_PANE_WIDTH;
+						_nLeftMostColumn = _nDebugPaneWidth;
 					else
 						_nLeftMostColumn = 0;
 				}

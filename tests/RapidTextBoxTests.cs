@@ -83,6 +83,13 @@ namespace RapidTextBoxTests
             box.ScrollUp(100);
             Assert.Equal(3, box.TopMostRow);
             Assert.Equal(new[] { max, max, max - page, max - page - 1, max - 1, 3 }, navigated);
+
+            // With the last row cut off, the bottom row is the last whole one, painted or not.
+            box.Height = (int)box.Cell.Height * 10 + 2;
+            int bottom = box.BottonMostRow;
+            box.PaintToBitmap();
+            Assert.Equal(box.TopMostRow + 9, bottom);
+            Assert.Equal(bottom, box.BottonMostRow);
         }
 
         [Fact]
@@ -161,6 +168,27 @@ namespace RapidTextBoxTests
             Assert.True(TestBox.Has(bmp, keyword, box.RowBand(2, 27, box.Width)));
             box.ClearSelection();
             Assert.True(TestBox.Has(box.PaintToBitmap(), keyword, box.RowBand(2, 27, box.Width)));
+
+            // A box grown past its first size is painted to its new edges.
+            box.Size = new Size(600, 400);
+            Assert.Equal(box.Settings.Text.BackColor.ToArgb(), box.PaintToBitmap().GetPixel(300, 390).ToArgb());
+        }
+
+        [Fact]
+        public void TheTextStartsRightOfALineNumberPaneWidenedForItsRows()
+        {
+            string text = string.Join("\n", Rows(100, "WaitTime {0};"));
+            TestBox box = new TestBox();
+            box.SetText(text, 10000, 10000, 10100, true, 1);
+            Bitmap shown = box.PaintToBitmap();
+            Assert.Equal(0, box.LeftMostColumn);
+
+            box.DebugPaneVisible = false;
+            box.DebugPaneVisible = true;
+            Assert.True(TestBox.Same(shown, box.PaintToBitmap()));
+            box.ScrollRight();
+            box.SetText(text, 10000, 10000, 10100, true, 1);
+            Assert.True(TestBox.Same(shown, box.PaintToBitmap()));
         }
 
         private static readonly string[] Header = { "%%%", "  VERSION:1", "  LANGUAGE:ENGLISH", "%%%" };
@@ -176,6 +204,13 @@ namespace RapidTextBoxTests
             Assert.Equal(shown.BottonMostRow + 4, box.BottonMostRow);
             box.GoTo(2, -1);
             Assert.Equal(5, box.TopMostRow);
+
+            // A hidden max scroll row moves the view to the visible row above it.
+            rows = Rows(40, "\tWaitTime {0};").Concat(Header).Concat(Rows(box.NoOfEditorRows - 4, "\tWaitTime {0};")).ToArray();
+            box = new TestBox().Show(rows);
+            Assert.Equal(41, box.MaxScrollRow);
+            box.GoTo(50, -1);
+            Assert.Equal(40, box.TopMostRow);
         }
 
         [Fact]

@@ -94,6 +94,22 @@ namespace RapidTextBoxTests
             return false;
         }
 
+        /// <summary>Whether two bitmaps of the same size hold the same pixels.</summary>
+        public static bool Same(Bitmap a, Bitmap b)
+        {
+            for (int y = 0; y < a.Height; y++)
+            {
+                for (int x = 0; x < a.Width; x++)
+                {
+                    if (a.GetPixel(x, y) != b.GetPixel(x, y))
+                    {
+                        return false;
+                    }
+                }
+            }
+            return true;
+        }
+
         /// <summary>The band of a row that is shown the given number of rows below the top.</summary>
         public Rectangle RowBand(int shownIndex, int left, int right)
         {
