@@ -18,9 +18,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// <returns>Text of the first row of the routine, containing its name and parameters</returns>
         public string GetRoutineParameterInfo(string RoutineName)
         {
+            DRAVEVIO.Robotics.Controllers.Controller c = null;
             try
             {
-                DRAVEVIO.Robotics.Controllers.Controller c = new DRAVEVIO.Robotics.Controllers.Controller();
+                c = new DRAVEVIO.Robotics.Controllers.Controller();
                 DRAVEVIO.Robotics.Controllers.RapidDomain.Task[] tasks = c.Rapid.GetTasks();
                 foreach (DRAVEVIO.Robotics.Controllers.RapidDomain.Task task in tasks)
                 {
@@ -35,13 +36,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 // The range starts and ends on the declaration row, so only that
                                 // one row's text is returned.
                                 string RoutineInfo = mod.GetText(new TextRange(routine.TextRange.Begin.Row, routine.TextRange.Begin.Row));
-                                // This early return skips Dispose on the controller object.
                                 return RoutineInfo;
                             }
                         }
                     }
                 }
-                c.Dispose();
             }
 			catch( System.Exception ex )
 			{
@@ -49,6 +48,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // cannot tell a failure from not found.
                 Robotics.Dcl.ExceptionHelp.HandleException((string)null, "GetInstructionInfoFromRapidProgram", ex);
 			}
+            finally
+            {
+                // Every way out, the early return and errors included, releases the controller.
+                if (c != null)
+                {
+                    c.Dispose();
+                }
+            }
 
             return string.Empty; 
         }
@@ -65,24 +72,34 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             else
             {
-                // The list is assigned before querying, so after a failed query an empty or
-                // partial list stays cached for good.
+                // The list is assigned before querying; a failed query drops it below, so the
+                // next call asks again.
                 _listTasks = new List<string>();
             }
 
+            Controller c = null;
             try
             {
-                Controller c = new Controller();
+                c = new Controller();
                 DRAVEVIO.Robotics.Controllers.RapidDomain.Task[] tasks = c.Rapid.GetTasks();
                 for (int i = 0; i < tasks.Length; i++)
                 {
                     _listTasks.Add(tasks[i].Name);
                 }                
-                c.Dispose();                
             }
             catch (System.Exception ex)
             {
                Robotics.Dcl.ExceptionHelp.HandleException((string)null, "GetInstructionInfoFromRapidProgram", ex);
+               List<string> found = _listTasks;
+               _listTasks = null;
+               return found;
+            }
+            finally
+            {
+                if (c != null)
+                {
+                    c.Dispose();
+                }
             }
 
             return _listTasks;
@@ -93,10 +110,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// </summary>
         public string GetUrlInfo(string RoutineName)
         {
+            Controller c = null;
             try
             {
-                // Once the dictionary exists, its content is final, even if it was built partially
-                // because the controller query failed.
+                // Once the dictionary exists, its content is final; a failed query drops it below,
+                // so the next call asks again.
                 if (_dictInstructionDetails != null)
                 {
                     if (_dictInstructionDetails .ContainsKey(RoutineName))
@@ -109,7 +127,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     _dictInstructionDetails = new Dictionary<string, string>();
                 }
-                Controller c = new Controller();
+                c = new Controller();
                 DRAVEVIO.Robotics.Controllers.RapidDomain.Task[] tasks = c.Rapid.GetTasks();
                 foreach (DRAVEVIO.Robotics.Controllers.RapidDomain.Task task in tasks)
                 {
@@ -129,11 +147,18 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         }
                     }
                 }
-                c.Dispose();
             }
             catch (System.Exception ex)
             {
                 Robotics.Dcl.ExceptionHelp.HandleException((string)null, "GetUrlInfo", ex);
+                _dictInstructionDetails = null;
+            }
+            finally
+            {
+                if (c != null)
+                {
+                    c.Dispose();
+                }
             }
             if ( (_dictInstructionDetails !=null)  && _dictInstructionDetails.ContainsKey(RoutineName))
             {
