@@ -140,10 +140,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     if (lfs.FileExists(_srcXMLMetaDataRegFilePath))
                     {
                         lfs.GetFileUsingPath(_srcXMLMetaDataRegFilePath, _dstXMLMetaDataRegFilePath);
-                        // Returns null on error, and the foreach then throws, which is caught
-                        // below, so the customer file is skipped too.
+                        // Returns null on error; then no listed file is read, but the customer
+                        // file still is.
                         ArrayList xmlIdFilesList = GetXmlFilesFromMetaDataRegFile(_dstXMLMetaDataRegFilePath);
-                        foreach (string xmlFileName in xmlIdFilesList)
+                        foreach (string xmlFileName in xmlIdFilesList ?? new ArrayList())
                         {
                             if (File.Exists(xmlFileName))
                             {
@@ -256,10 +256,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             {
                                 string instructionName = reader.GetAttribute("name");
                                 List<HiddenRapidArgumentInfo> list = new List<HiddenRapidArgumentInfo>();
-                                // Reads until the end element that closes Instruction. An empty
-                                // Instruction element with no end tag would make this consume the
-                                // following siblings.
-                                while (reader.Read() && (reader.NodeType != XmlNodeType.EndElement))
+                                // Reads until the end element that closes Instruction; an empty
+                                // Instruction element has none and holds no arguments.
+                                bool isEmpty = reader.IsEmptyElement;
+                                while (!isEmpty && reader.Read() && !(reader.NodeType == XmlNodeType.EndElement && reader.Name == "Instruction"))
                                 {
                                     if (reader.NodeType == XmlNodeType.Element && reader.Name == "Argument")
                                     {
