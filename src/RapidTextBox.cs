@@ -1121,10 +1121,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					{
 						// An invisible top line makes GoTo recurse to the nearest visible
 						// neighbour, upward when scrolling up or at the max scroll row, where a
-						// row further down would be clamped back, otherwise downward. A neighbour
-						// that is also hidden cannot stop the recursion, because GetVisible* is
-						// asked for a visible line.
-						if(scrollUp || _nTopMostRow >= _nMaxScrollRow)
+						// row further down would be clamped back, otherwise, or with no visible
+						// row above, downward. A neighbour that is also hidden cannot stop the
+						// recursion, because GetVisible* is asked for a visible line.
+						if((scrollUp || _nTopMostRow >= _nMaxScrollRow) && _txtBuffer.GetVisiblePredecessor(topLine.RowNumber) != null)
 						{
 							Line visiblePredecessor = _txtBuffer.GetVisiblePredecessor(topLine.RowNumber);
 							GoTo(visiblePredecessor.RowNumber, col);

@@ -204,6 +204,8 @@ namespace RapidTextBoxTests
             Assert.Equal(shown.BottonMostRow + 4, box.BottonMostRow);
             box.GoTo(2, -1);
             Assert.Equal(5, box.TopMostRow);
+            box.ScrollUp(1);
+            Assert.Equal(5, box.TopMostRow);
 
             // A hidden max scroll row moves the view to the visible row above it.
             rows = Rows(40, "\tWaitTime {0};").Concat(Header).Concat(Rows(box.NoOfEditorRows - 4, "\tWaitTime {0};")).ToArray();
