@@ -1124,9 +1124,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						// row further down would be clamped back, otherwise, or with no visible
 						// row above, downward. A neighbour that is also hidden cannot stop the
 						// recursion, because GetVisible* is asked for a visible line.
-						if((scrollUp || _nTopMostRow >= _nMaxScrollRow) && _txtBuffer.GetVisiblePredecessor(topLine.RowNumber) != null)
+						Line visiblePredecessor = _txtBuffer.GetVisiblePredecessor(topLine.RowNumber);
+						if((scrollUp || _nTopMostRow >= _nMaxScrollRow) && visiblePredecessor != null)
 						{
-							Line visiblePredecessor = _txtBuffer.GetVisiblePredecessor(topLine.RowNumber);
 							GoTo(visiblePredecessor.RowNumber, col);
 						}
 						else
