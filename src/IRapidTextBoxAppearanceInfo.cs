@@ -3,7 +3,7 @@ using System.Drawing;
 namespace DRAVEVIO.Robotics.Tps.Controls
 {
     /// <summary>
-    /// Enumeration type of indexes used to store movements
+    /// Indexes of the characters that LineInfo counts, in the order of its _characters array.
     /// </summary>
     internal enum CharIndex
     {

@@ -6,11 +6,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
     class LineInfo
     {
         /// <summary>
-        /// The order of these characters is fixed: IsArgumentDelimiter reads _counters by index (0
-        /// quote, 1/2 round, 3/4 square, 5/6 curly brackets).
+        /// The order of these characters is fixed: _counters is read by CharIndex, which names
+        /// each character's index.
         /// </summary>
         private static char[] _characters = new char[] { '"', '(', ')', '[', ']', '{', '}' };
-        private Line Line;
+        private Line _line;
 
         private List<ArgumentInfo> _arguments;
         private List<int> _delimiters;
@@ -27,7 +27,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
         public LineInfo(Line line)
         {
-            Line = line;
+            _line = line;
         }
 
         public int FirstTokenstart
@@ -64,7 +64,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // _tokenend is only valid after FirstToken has run. GetArguments evaluates
                 // FirstToken first, so this happens in the right order. A value of -1 makes the
                 // scan start at column 0.
-                _delimiters = FindArgumentDelimiters(Line.FormatText, _tokenend);
+                _delimiters = FindArgumentDelimiters(_line.FormatText, _tokenend);
             }
             return _delimiters;
         }
@@ -82,11 +82,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                 // FirstToken must be evaluated inside this condition before ExtractArguments,
                 // because that call reads _tokenend.
-                if (!Line.IsComment && 
-                    !Line.IsDeclaration && 
+                if (!_line.IsComment && 
+                    !_line.IsDeclaration && 
                     !String.IsNullOrEmpty(FirstToken))
                 {
-                    ExtractArguments(Line.FormatText, _tokenend, this.Delimiters);
+                    ExtractArguments(_line.FormatText, _tokenend, this.Delimiters);
                 }
             }
             return _arguments;
@@ -101,17 +101,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             if (_token == null)
             {
-                if (Line.IsComment)
+                if (_line.IsComment)
                 {
                     _token = @"!";
                 }
-                else if (Line.IsDeclaration)
+                else if (_line.IsDeclaration)
                 {
                     _token = String.Empty;
                 }
                 else
                 {
-                    _token = FindToken(Line.FormatText, out _tokenstart, out _tokenend);
+                    _token = FindToken(_line.FormatText, out _tokenstart, out _tokenend);
                 }
             }
             return _token;
@@ -132,7 +132,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     // Inside an open string only the quote is counted, so brackets in text such as
                     // "a(b" do not change nesting. For those brackets this returns false.
-                    if (IsString() && c != _characters[0])
+                    if (IsString() && c != _characters[(int)CharIndex.QuotationMark])
                         break;
                     _counters[i]++;
                     match = true;
@@ -153,7 +153,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         private bool IsString()
         {
             // An odd number of quotes means the scan is inside a string literal.
-            return (_counters[0] % 2) != 0;
+            return (_counters[(int)CharIndex.QuotationMark] % 2) != 0;
         }
 
         private bool IsWhiteSpace(string s, int start, int end)
@@ -172,13 +172,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             bool delimiter = true;
 
-            // do not split a line with unmatched brackers
-            delimiter = _counters[3] == _counters[4];
-            if( delimiter) delimiter = _counters[1] == _counters[2];
-            if( delimiter) delimiter = _counters[5] == _counters[6];
+            // do not split a line with unmatched brackets
+            delimiter = _counters[(int)CharIndex.LeftBracket] == _counters[(int)CharIndex.RightBracket];
+            if( delimiter) delimiter = _counters[(int)CharIndex.LeftParanthesis] == _counters[(int)CharIndex.RightParanthesis];
+            if( delimiter) delimiter = _counters[(int)CharIndex.LeftCurly] == _counters[(int)CharIndex.RightCurly];
 
             // do not split match of quotation marks
-            if( delimiter) delimiter = (_counters[0] % 2) == 0;
+            if( delimiter) delimiter = (_counters[(int)CharIndex.QuotationMark] % 2) == 0;
 
             return delimiter;
         }
