@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using DRAVEVIO.Robotics.Controllers;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Tps;
-using NumGridSupp = DRAVEVIO.Robotics.Tps.Controls;
 
 namespace DRAVEVIO.Robotics.Tps.Controls
 {
@@ -24,7 +23,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         private bool _bSyntaxError;
         private bool _bVisible = true;
         private bool _bReplace = true;
-        private static object obj = new object();
+        private static object _formatLock = new object();
         private IRapidTextBoxSettings _iRpdTxtSettings;
         private IRapidTextBoxAppearanceInfo _iRpdTxtAppInfo;
 
@@ -38,8 +37,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// </summary>
         private static string _JT_PATTERN = "[[,,,,,],[,,,,,]]";
 
-        private LineFragmentList _lineFragements;
-        private ModTextRange[] _modfiedTextRanges;
+        private LineFragmentList _lineFragments;
+        private ModTextRange[] _modifiedTextRanges;
         private int _nTop;
         private bool _bPP;
         private bool _bMP;
@@ -154,7 +153,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
         public LineFragmentList Fragments
         {
-            get { return _lineFragements; }
+            get { return _lineFragments; }
         }
 
         public bool SyntaxError
@@ -297,8 +296,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             _orgText = text;
             _fText = text;
             _bFormatted = false;
-            _lineFragements.Clear();
-            _modfiedTextRanges = null;
+            _lineFragments.Clear();
+            _modifiedTextRanges = null;
             _info = null;
             _hideArgInfo = null;
             IsHiddenArgumentsText = IsMultiLineText = IsComment = IsDeclaration = false;
@@ -309,7 +308,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             try
             {
                 // One lock shared by all lines, so only one line formats at a time.
-                lock (obj)
+                lock (_formatLock)
                 {
                     if (!_bFormatted)
                     {
@@ -343,15 +342,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                          // Fragments are rebuilt from the final display text, after replacement
                          // and hiding.
-                         _lineFragements = new LineFragmentList();
+                         _lineFragments = new LineFragmentList();
                         if (!_bKeyWords)
                         {
-                            _lineFragements.Add(new LineFragment(_fText, LineFragmentType.Body));
+                            _lineFragments.Add(new LineFragment(_fText, LineFragmentType.Body));
                         }
                         else
                         {
                             CheckIfComment();
-                            Look4Keyords();
+                            LookForKeywords();
                         }
                         _bFormatted = true;
                     }
@@ -371,8 +370,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     DoFormatting();
                 }
-                _lineFragements.Clear();
-                _lineFragements.Add(new LineFragment(_fText, LineFragmentType.Selected));
+                _lineFragments.Clear();
+                _lineFragments.Add(new LineFragment(_fText, LineFragmentType.Selected));
             }
             catch (Exception exc)
             {
@@ -384,15 +383,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             try
             {
-                _lineFragements.Clear();
+                _lineFragments.Clear();
                 if (!_bKeyWords)
                 {
-                    _lineFragements.Add(new LineFragment(_fText, LineFragmentType.Body));
+                    _lineFragments.Add(new LineFragment(_fText, LineFragmentType.Body));
                 }
                 else
                 {
                     CheckIfComment();
-                    Look4Keyords();
+                    LookForKeywords();
                 }
             }
             catch (Exception exc)
@@ -457,21 +456,21 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                    
                 }
 
-                _lineFragements.Clear();
+                _lineFragments.Clear();
                 // A start past the end draws the line unselected.
                 if (formatSC > _fText.Length)
                 {
-                    _lineFragements.Add(new LineFragment(_fText, LineFragmentType.Body));
+                    _lineFragments.Add(new LineFragment(_fText, LineFragmentType.Body));
                 }
                 else
                 {
                     if (formatSC > 0)
                     {
-                        _lineFragements.Add(new LineFragment(_fText.Substring(0, formatSC), LineFragmentType.Body));
+                        _lineFragments.Add(new LineFragment(_fText.Substring(0, formatSC), LineFragmentType.Body));
                     }
                     if ((orgEC < 0) || (formatEC >= _fText.Length))
                     {
-                        _lineFragements.Add(new LineFragment(_fText.Substring(formatSC), LineFragmentType.Selected));
+                        _lineFragments.Add(new LineFragment(_fText.Substring(formatSC), LineFragmentType.Selected));
                     }
                     else
                     {
@@ -479,19 +478,19 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         // selected.
                         if (formatEC < 0)
                         {
-                            _lineFragements.Add(new LineFragment(_fText, LineFragmentType.Body));
+                            _lineFragments.Add(new LineFragment(_fText, LineFragmentType.Body));
                         }
                         else
                         {
-                            _lineFragements.Add(new LineFragment(_fText.Substring(formatSC, (formatEC - formatSC + 1)), LineFragmentType.Selected));
-                            _lineFragements.Add(new LineFragment(_fText.Substring(formatEC + 1), LineFragmentType.Body));
+                            _lineFragments.Add(new LineFragment(_fText.Substring(formatSC, (formatEC - formatSC + 1)), LineFragmentType.Selected));
+                            _lineFragments.Add(new LineFragment(_fText.Substring(formatEC + 1), LineFragmentType.Body));
                         }
                     }
                 }
 
                 if (_bKeyWords)
                 {
-                    Look4Keyords();
+                    LookForKeywords();
                 }
             }
             catch (Exception exc)
@@ -569,24 +568,24 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             try
             {
                 
-                int tmp2 = MouseXToFormatColumnIndex(mouseX);
-                if (_modfiedTextRanges == null)
+                int formatColumn = MouseXToFormatColumnIndex(mouseX);
+                if (_modifiedTextRanges == null)
                 {
-                    CreateFormat2OrginalMap();
+                    CreateFormatToOriginalMap();
                 }
                 int modDiff = 0;
-                for (int i = 0; i < _modfiedTextRanges.Length; i++)
+                for (int i = 0; i < _modifiedTextRanges.Length; i++)
                 {
                     // A replacement wholly left of the cursor contributes its whole length change;
                     // a cursor inside one contributes its offset into it, so it maps back to the
                     // start of that original piece.
-                    if (tmp2 >= (_modfiedTextRanges[i].FormatStart + _modfiedTextRanges[i].FormatLenght))
+                    if (formatColumn >= (_modifiedTextRanges[i].FormatStart + _modifiedTextRanges[i].FormatLenght))
                     {
-                        modDiff += _modfiedTextRanges[i].Diff;
+                        modDiff += _modifiedTextRanges[i].Diff;
                     }
-                    else if ((tmp2 >= _modfiedTextRanges[i].FormatStart) && (tmp2 < (_modfiedTextRanges[i].FormatStart + _modfiedTextRanges[i].FormatLenght)))
+                    else if ((formatColumn >= _modifiedTextRanges[i].FormatStart) && (formatColumn < (_modifiedTextRanges[i].FormatStart + _modifiedTextRanges[i].FormatLenght)))
                     {
-                        modDiff += (tmp2 - _modfiedTextRanges[i].FormatStart);
+                        modDiff += (formatColumn - _modifiedTextRanges[i].FormatStart);
                     }
                     else
                     {
@@ -598,15 +597,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                 if (IsHiddenArgumentsText)
                 {
-                    int adjustWidth = HiddenRapidArgumentsInfo.AdjustColumnAdd(tmp2);
+                    int adjustWidth = HiddenRapidArgumentsInfo.AdjustColumnAdd(formatColumn);
                     if (adjustWidth > 0)
                     {
-                        tmp2 = tmp2 + adjustWidth;
+                        formatColumn = formatColumn + adjustWidth;
                     }
                 }
 
 
-                colInfo = new ColumnInfo(tmp2 - modDiff, tmp2);
+                colInfo = new ColumnInfo(formatColumn - modDiff, formatColumn);
             }
             catch (Exception exc)
             {
@@ -627,24 +626,24 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             try
             {
                 
-                if (_modfiedTextRanges == null)
+                if (_modifiedTextRanges == null)
                 {
-                    CreateFormat2OrginalMap();
+                    CreateFormatToOriginalMap();
                 }
 
               
                 int modDiff = 0;
-                for (int i = 0; i < _modfiedTextRanges.Length; i++)
+                for (int i = 0; i < _modifiedTextRanges.Length; i++)
                 {
                     // The ranges are in text order, so the first range at or after the index ends
                     // the scan.
-                    if (orgIndex > (_modfiedTextRanges[i].OrgStart + _modfiedTextRanges[i].OrgLenght - 1))
+                    if (orgIndex > (_modifiedTextRanges[i].OrgStart + _modifiedTextRanges[i].OrgLenght - 1))
                     {
-                        modDiff += _modfiedTextRanges[i].Diff;
+                        modDiff += _modifiedTextRanges[i].Diff;
                     }
-                    else if ((orgIndex > _modfiedTextRanges[i].OrgStart) && (orgIndex <= (_modfiedTextRanges[i].OrgStart + _modfiedTextRanges[i].OrgLenght - 1)))
+                    else if ((orgIndex > _modifiedTextRanges[i].OrgStart) && (orgIndex <= (_modifiedTextRanges[i].OrgStart + _modifiedTextRanges[i].OrgLenght - 1)))
                     {
-                        modDiff += _modfiedTextRanges[i].Diff;
+                        modDiff += _modifiedTextRanges[i].Diff;
                     }
                     else
                     {
@@ -670,20 +669,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             int retVal = -1;
             try
             {
-                int tmp1 = mouseX;
+                int x = mouseX;
                 int pos = 0;
 
-                object obj;
-                foreach (LineFragment obj2 in _lineFragements)
+                foreach (LineFragment fragm in _lineFragments)
                 {
-                    obj = obj2;
-                    LineFragment fragm = (LineFragment)obj;
-                    tmp1 -= _iRpdTxtAppInfo.TokenSizeInfo.StartAndEndOffset;
+                    x -= _iRpdTxtAppInfo.TokenSizeInfo.StartAndEndOffset;
                     
 
                     for (int i = 0; i < fragm.Text.Length; i++)
                     {
-                        if (((tmp1 >= (pos * _iRpdTxtAppInfo.TokenSizeInfo.Width))) && (tmp1 < ((pos + 1) * _iRpdTxtAppInfo.TokenSizeInfo.Width)))
+                        if (((x >= (pos * _iRpdTxtAppInfo.TokenSizeInfo.Width))) && (x < ((pos + 1) * _iRpdTxtAppInfo.TokenSizeInfo.Width)))
                         {
                             retVal = pos;
                           break;
@@ -707,13 +703,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// Builds one ModTextRange per match of the alternative pattern, in text order, so the
         /// column mappings can stop at the first range past a column.
         /// </summary>
-        private void CreateFormat2OrginalMap()
+        private void CreateFormatToOriginalMap()
         {
             try
             { 
                 MatchCollection matchCol = _iRpdTxtSettings.RegExReplaceInfoAltPattern.Matches(_orgText);
 
-                _modfiedTextRanges = new ModTextRange[matchCol.Count];
+                _modifiedTextRanges = new ModTextRange[matchCol.Count];
                 ReplaceInfo[] tmpRepl = new ReplaceInfo[(_iRpdTxtSettings.ReplaceInfo.Length + 1)];
                 _iRpdTxtSettings.ReplaceInfo.CopyTo(tmpRepl, 0);
                 // Adds tab as the last rule, so tabs are mapped even though they are not a
@@ -746,7 +742,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             }
 
                             ModTextRange modTxtRange = new ModTextRange(matchCol[i].Index, matchCol[i].Value.Length, matchCol[i].Index + totDiff, leng);
-                            _modfiedTextRanges[i] = modTxtRange;
+                            _modifiedTextRanges[i] = modTxtRange;
                             totDiff += modTxtRange.Diff;
                         }
                     }
@@ -754,7 +750,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (Exception exc)
             {
-                ExceptionHelp.GenerateException(this, "CreateFormat2OrginalMap", exc);
+                ExceptionHelp.GenerateException(this, "CreateFormatToOriginalMap", exc);
             }
         }
 
@@ -1098,7 +1094,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                  ArgumentProperty argProperty = new ArgumentProperty();
                  
                 string argName = string.Empty;
-                argName = string.Empty;
                 // On a continuation line argument numbers count one higher, to match the numbering
                 // of the instruction that started on an earlier line.
                 argProperty.ArgumentNr = IsMultiLineText ? (argInfo.Number + 1) : argInfo.Number;
@@ -1282,11 +1277,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 Match m = _rgxComment.Match(_fText);
                 if (m.Success)
                 {
-                    _lineFragements.Add(new LineFragment(_fText, LineFragmentType.Comment));
+                    _lineFragments.Add(new LineFragment(_fText, LineFragmentType.Comment));
                 }
                 else
                 {
-                    _lineFragements.Add(new LineFragment(_fText, LineFragmentType.Body));
+                    _lineFragments.Add(new LineFragment(_fText, LineFragmentType.Body));
                 }
             }
             catch (Exception exc)
@@ -1294,20 +1289,19 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 ExceptionHelp.GenerateException(this, "CheckIfComment", exc);
             }
         }
-        private void Look4Keyords()
+        private void LookForKeywords()
         {
             try
             {
                 // Rebuilt from the old list: selected and comment pieces are copied unchanged, and
                 // body pieces are split into keyword and body pieces in order.
-                LineFragmentList tmp = _lineFragements;
+                LineFragmentList tmp = _lineFragments;
 
-                _lineFragements = new LineFragmentList();
+                _lineFragments = new LineFragmentList();
 
                 for (int i = 0; i < tmp.Count; i++)
                 {
-                    LineFragment ln = new LineFragment();
-                    ln = tmp[i];
+                    LineFragment ln = tmp[i];
                     if (ln.Type != LineFragmentType.Selected && ln.Type != LineFragmentType.Comment)
                     {
                         MatchCollection col = _iRpdTxtSettings.RegexKeyWord.Matches(ln.Text);
@@ -1322,7 +1316,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                     if (col[j].Index > 0)
                                     {
                                         fragment = new LineFragment(ln.Text.Substring(0, col[j].Index), LineFragmentType.Body);
-                                        _lineFragements.Add(fragment);
+                                        _lineFragments.Add(fragment);
                                     }
                                 }
                                 else
@@ -1334,35 +1328,35 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                         fragment = new LineFragment(ln.Text.Substring(col[j-1].Index + col[j-1].Value.Length,
                                                                                 col[j].Index - (col[j-1].Index + col[j-1].Value.Length)),
                                                               LineFragmentType.Body);
-                                        _lineFragements.Add(fragment);
+                                        _lineFragments.Add(fragment);
                                     }
                                   
                                 }
 
                                 fragment = new LineFragment(ln.Text.Substring(col[j].Index, col[j].Value.Length), LineFragmentType.Keyword);
-                                _lineFragements.Add(fragment);
+                                _lineFragments.Add(fragment);
                                 if (j == (col.Count - 1))
                                 {
                                     // Adds the rest after the last keyword, even when it is empty.
                                     fragment = new LineFragment(ln.Text.Substring(col[j].Index + col[j].Value.Length), LineFragmentType.Body);
-                                    _lineFragements.Add(fragment);
+                                    _lineFragments.Add(fragment);
                                 }
                             }
                         }
                         else
                         {
-                            _lineFragements.Add(ln);
+                            _lineFragments.Add(ln);
                         }
                     }
                     else
                     {
-                        _lineFragements.Add(ln);
+                        _lineFragments.Add(ln);
                     }
                 }
             }
             catch (Exception exc)
             {
-                ExceptionHelp.GenerateException(this, "Look4Keyords", exc);
+                ExceptionHelp.GenerateException(this, "LookForKeywords", exc);
             }
         }
     }
