@@ -43,7 +43,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				_lnNoFont = TpsFont.CreateFont("Courier New", 10F, FontStyle.Regular);
 				_nLeftMostColumn = _DEBUG_PANE_WIDTH;
 				this.Name = "RapidTextBox";
-				s_bIsFirstTimeFeatureChecked = false; // added to indicate to field calculator to only check once between startup
+				s_bIsFirstTimeFeatureChecked = false; // so that HideArgument checks the feature for each new box
 				HideArgument();
 			}
 			catch(System.Exception exc)
@@ -128,19 +128,18 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		{
 			try
 			{
-				// Vertical offset for the top buttons, zero here. Bottom buttons sit 51 px above
-				// the bottom edge.
-				int th = 0, g = th;
-				_destRectScrollUp	= new Rectangle(Width - 60, 1 + g, 55, 50);
+				// Top buttons sit 1 px below the top edge, bottom buttons 51 px above the bottom
+				// edge.
+				_destRectScrollUp	= new Rectangle(Width - 60, 1, 55, 50);
 				_destRectScrollDown	= new Rectangle(Width - 60, Height - 51, 55, 50);
-				_destRectPageUp		= new Rectangle(Width - 110 - 4, 1 + g, 55, 50);
+				_destRectPageUp		= new Rectangle(Width - 110 - 4, 1, 55, 50);
 				_destRectPageDown	= new Rectangle(Width - 110 - 4, Height - 51, 55, 50);
 				if (_bDebugPaneVisible)
 					_destRectScrollLeft	= new Rectangle(_DEBUG_PANE_WIDTH, (Height - 55)/2, 50, 55);
 				else
 					_destRectScrollLeft	= new Rectangle(0, (Height - 55)/2, 50, 55);
 				_destRectScrollRight= new Rectangle(Width - 51, (Height - 55)/2, 50, 55);
-				_destRectZoomIn		= new Rectangle(Width - 110 - 55 - 4, 1 + g, 55, 50);
+				_destRectZoomIn		= new Rectangle(Width - 110 - 55 - 4, 1, 55, 50);
 				_destRectZoomOut	= new Rectangle(Width - 110 - 55 - 4, Height - 51, 55, 50);
 				_clientRect			= ClientRectangle;
 				// The off-screen bitmap grows with the control, so all of it is drawn.
@@ -192,10 +191,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 							// back, so the text shifts when the line-number width changes. The
 							// pane width never drops below _DEBUG_PANE_WIDTH.
 							_nLeftMostColumn -= _nDebugPaneWidth;
-							int itx = _lnLastVsbl.RowNumber;
+							int lastRow = _lnLastVsbl.RowNumber;
 							// The pane width fits the widest row number in view, measured from the
 							// last visible row.
-							_nDebugPaneWidth = (int)Math.Ceiling((double)_gxBmpOfScreen.MeasureString(itx.ToString(), _lnNoFont).Width);
+							_nDebugPaneWidth = (int)Math.Ceiling(_gxBmpOfScreen.MeasureString(lastRow.ToString(), _lnNoFont).Width);
 							if(_nDebugPaneWidth <= _DEBUG_PANE_WIDTH)
 							{
 								_nDebugPaneWidth = _DEBUG_PANE_WIDTH;
@@ -236,8 +235,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 										// Without this, fragments that follow spaces would be
 										// placed too far left.
 										SizeF sizeF = _gxBmpOfScreen.MeasureString(fragment.Text.Replace(' ', '-'), _rpdAppInfo.Font);
-										int width = (int)Math.Ceiling((double)sizeF.Width);
-										int height = (int)Math.Ceiling((double)sizeF.Height);
+										int width = (int)Math.Ceiling(sizeF.Width);
+										int height = (int)Math.Ceiling(sizeF.Height);
 										if(fragment.Type == LineFragmentType.Selected)
 										{
 											_foreBrush.Color = _iRpdTxtBxSettings.SelectedText.ForeColor;
@@ -506,7 +505,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				int f = -1;
 				try
 				{
-					f = (int)Math.Round((double)((_nLeftMostColumn - _nDebugPaneWidth) / _rpdAppInfo.TokenSizeInfo.Width), 0);
+					f = (int)Math.Round((_nLeftMostColumn - _nDebugPaneWidth) / _rpdAppInfo.TokenSizeInfo.Width, 0);
 				}
 				catch(Exception exc)
 				{
@@ -1084,14 +1083,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				// line difference reported for it.
 				if(topLine == null && _txtBuffer.LineExist(_nTopMostRow))
 				{
-					int dummy;
-					_txtBuffer.GetPrettyPrintPredecessor(_nTopMostRow, ref topLine, out dummy);
+					int nOfPrettyPrintLines;
+					_txtBuffer.GetPrettyPrintPredecessor(_nTopMostRow, ref topLine, out nOfPrettyPrintLines);
 					if(topLine != null)
 					{
 						_nTopMostRow = topLine.RowNumber;
 						if(viewBottomRow < _nTextSourceSize)
 						{
-							viewBottomRow = _nTopMostRow + NoOfEditorRows + dummy;
+							viewBottomRow = _nTopMostRow + NoOfEditorRows + nOfPrettyPrintLines;
 							if(viewBottomRow > _nTextSourceSize)
 							{
 								viewBottomRow = _nTextSourceSize;
@@ -1107,9 +1106,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						if(col >= 0)
 						{
 							if(_bDebugPaneVisible)
-								_nLeftMostColumn = (int)Math.Round((double)(col * _rpdAppInfo.TokenSizeInfo.Width), 0) + _nDebugPaneWidth;
+								_nLeftMostColumn = (int)Math.Round(col * _rpdAppInfo.TokenSizeInfo.Width, 0) + _nDebugPaneWidth;
 							else
-								_nLeftMostColumn = (int)Math.Round((double)(col * _rpdAppInfo.TokenSizeInfo.Width), 0);
+								_nLeftMostColumn = (int)Math.Round(col * _rpdAppInfo.TokenSizeInfo.Width, 0);
 						}
 						Invalidate();
 						if (TextNavigation != null)
@@ -1183,7 +1182,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		{
 			try
 			{
-				_nLeftMostColumn -= (int)Math.Round((double)(_nHorScrollStep * _rpdAppInfo.TokenSizeInfo.Width), 0);
+				_nLeftMostColumn -= (int)Math.Round(_nHorScrollStep * _rpdAppInfo.TokenSizeInfo.Width, 0);
 				Invalidate();
 			}
 			catch(Exception exc)
@@ -1196,7 +1195,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		{
 			try
 			{
-				_nLeftMostColumn += (int)Math.Round((double)(_nHorScrollStep * _rpdAppInfo.TokenSizeInfo.Width), 0);
+				_nLeftMostColumn += (int)Math.Round(_nHorScrollStep * _rpdAppInfo.TokenSizeInfo.Width, 0);
 				Invalidate();
 			}
 			catch(Exception exc)
@@ -1604,7 +1603,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 		/// <summary>
 		/// Formats only the rows currently on screen, then formats the rest of the buffer on a pool
-		/// thread. It busy-waits until that thread clears _bBgTreadStarted, so the caller blocks
+		/// thread. It busy-waits until that thread clears _bBgThreadStarted, so the caller blocks
 		/// until every line in the buffer has been formatted. The flag is set only after
 		/// SetLineProperties has queued the work item, while the mutex is still held here. The
 		/// mutex is re-entrant only for the thread that owns it, so it is released for the pool
@@ -1620,10 +1619,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				// Setting this flag after the work item is queued relies on the pool thread
 				// blocking on the mutex held by this thread. That keeps it from clearing the flag
 				// before this line runs; otherwise the wait loop below would never end.
-				_bBgTreadStarted = true;
+				_bBgThreadStarted = true;
 				SyncRelease(release);
 				release = false;
-				while(_bBgTreadStarted)
+				while(_bBgThreadStarted)
 				{
 					Thread.Sleep(0);
 				}
@@ -1880,7 +1879,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 		/// <summary>
 		/// Runs on a thread-pool thread. It formats the rows before and after the range (X = start
-		/// row, Y = end row) that the caller already formatted. Clearing _bBgTreadStarted is the
+		/// row, Y = end row) that the caller already formatted. Clearing _bBgThreadStarted is the
 		/// signal ReflectChange waits for. If an exception is thrown before that line, the flag
 		/// stays set.
 		/// </summary>
@@ -1888,17 +1887,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		{
 			try
 			{
-				Point p;
-				p = (Point)state;
-				int sr, er;
-				sr = p.X;
-				er = p.Y;
+				Point p = (Point)state;
 				// Each call takes the control mutex itself. This thread therefore waits here until
 				// the thread that started it releases the mutex (ReflectChange does so while it
 				// waits for this thread).
-				SetLineProperties(_txtBuffer.FirstLine.RowNumber, sr, false);
-				SetLineProperties(er, -1, false);
-				_bBgTreadStarted = false;
+				SetLineProperties(_txtBuffer.FirstLine.RowNumber, p.X, false);
+				SetLineProperties(p.Y, -1, false);
+				_bBgThreadStarted = false;
 			}
 			catch(Exception exc)
 			{
@@ -2344,7 +2339,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		private static bool s_bIsFirstTimeFeatureChecked;
 		private int _nDebugPaneWidth = _DEBUG_PANE_WIDTH;
 		private bool _bDebugPaneVisible = true;
-		private bool _bBgTreadStarted;
+		private bool _bBgThreadStarted;
 		/// <summary>
 		/// Bit flags for the on-screen buttons. All sets every button bit.
 		/// </summary>
