@@ -320,17 +320,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 }
                 DRAVEVIO.Robotics.Dcl.Rapid.InstructionInfo robInstrInfo = null;
 
-                string alpapathPath = string.Empty;
+                string url = string.Empty;
 
                 // In Tasks
                 if (robInstrInfo == null)
                 {
                     Tps.Controls.RoutineParameterInfo rtnInfo = new Tps.Controls.RoutineParameterInfo();
-                    List<string> _listTasks = rtnInfo.GetTasks();
-                    foreach (string taskname in _listTasks)
+                    List<string> tasks = rtnInfo.GetTasks();
+                    foreach (string taskname in tasks)
                     {
-                        alpapathPath = "RAPID/" + taskname + "/#SYS/" + instrName;
-                        robInstrInfo = GetInstructionInfo(instrName, alpapathPath);
+                        url = "RAPID/" + taskname + "/#SYS/" + instrName;
+                        robInstrInfo = GetInstructionInfo(instrName, url);
                         if (robInstrInfo != null)
                             break;
                     }
@@ -339,22 +339,22 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 if (robInstrInfo == null)
                 {
                     Tps.Controls.RoutineParameterInfo rtnInfo = new Tps.Controls.RoutineParameterInfo();
-                    alpapathPath = rtnInfo.GetUrlInfo(instrName);
-                    if (alpapathPath != "")
+                    url = rtnInfo.GetUrlInfo(instrName);
+                    if (url != "")
                     {
-                        alpapathPath = "RAPID/" + alpapathPath + instrName;
-                        robInstrInfo = GetInstructionInfo(instrName, alpapathPath);
+                        url = "RAPID/" + url + instrName;
+                        robInstrInfo = GetInstructionInfo(instrName, url);
                     }
                 }
                 // check in Modules 
                 if (robInstrInfo == null)
                 {
                     Tps.Controls.RoutineParameterInfo rtnInfo = new Tps.Controls.RoutineParameterInfo();
-                    List<string> _listTasks = rtnInfo.GetTasks();
-                    foreach (string taskname in _listTasks)
+                    List<string> tasks = rtnInfo.GetTasks();
+                    foreach (string taskname in tasks)
                     {
-                        alpapathPath = "RAPID/" + taskname + "/" + instrName;
-                        robInstrInfo = GetInstructionInfo(instrName, alpapathPath);
+                        url = "RAPID/" + taskname + "/" + instrName;
+                        robInstrInfo = GetInstructionInfo(instrName, url);
                         if (robInstrInfo != null)
                             break;
                     }
@@ -362,8 +362,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // check in System
                 if (robInstrInfo == null)
                 {
-                    alpapathPath = "RAPID/" + instrName;
-                    robInstrInfo = GetInstructionInfo(instrName, alpapathPath);
+                    url = "RAPID/" + instrName;
+                    robInstrInfo = GetInstructionInfo(instrName, url);
                 }
                 if (robInstrInfo != null)
                 {
@@ -424,14 +424,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             try
             {
                 Tps.Controls.RoutineParameterInfo rtnInfo = new Tps.Controls.RoutineParameterInfo();
-                string RoutineParameterInfo = rtnInfo.GetRoutineParameterInfo(instructionName);
-                if (RoutineParameterInfo != string.Empty)
+                string declaration = rtnInfo.GetRoutineParameterInfo(instructionName);
+                if (declaration != string.Empty)
                 {
                     r = new DRAVEVIO.Robotics.Dcl.Rapid.InstructionInfo();
                     r.Name = instructionName;
-                    RoutineParameterInfo = GetSubString(RoutineParameterInfo, "(", ")");
+                    declaration = GetSubString(declaration, "(", ")");
                     // Empty parentheses give one entry with an empty name.
-                    string[] array = RoutineParameterInfo.Split(',');
+                    string[] array = declaration.Split(',');
                     r.Parameters = new DRAVEVIO.Robotics.Dcl.Rapid.InstructionParameter[array.Length];
                     for (int i = 0; i < array.Length; i++)
                     {
@@ -473,12 +473,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     // restore declaration order.
                     for (int i = (symProps.Length - 1); i >= 0; i--)
                     {
-                        Robotics.Dcl.Rapid.InstructionParameter ParamInfo = new Robotics.Dcl.Rapid.InstructionParameter();
+                        Robotics.Dcl.Rapid.InstructionParameter paramInfo = new Robotics.Dcl.Rapid.InstructionParameter();
 
-                        ParamInfo.Name = symProps[i].Name;
+                        paramInfo.Name = symProps[i].Name;
                         // Prop2 equal to 1 marks a required parameter.
-                        ParamInfo.Required = ((int)symProps[i].Prop2 == 1);
-                        info.Parameters[j++] = ParamInfo;
+                        paramInfo.Required = ((int)symProps[i].Prop2 == 1);
+                        info.Parameters[j++] = paramInfo;
                     }
                     return info;
                 }
@@ -628,10 +628,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             try
             {
-                Dictionary<string, string> hashArguementNameandType = GetMandatoryArgumentSequence(_instructionName);
-                ArrayList arrArguementName = new ArrayList(hashArguementNameandType.Keys);
+                Dictionary<string, string> hashArgumentNameAndType = GetMandatoryArgumentSequence(_instructionName);
+                ArrayList arrArgumentName = new ArrayList(hashArgumentNameAndType.Keys);
                 // An index out of range, or no current instruction, gives null.
-                return arrArguementName[index].ToString();
+                return arrArgumentName[index].ToString();
             }
             catch (Exception)
             {

@@ -14,9 +14,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// <summary>
         /// Gets the declaration row of a routine from the Rapid Program
         /// </summary>
-        /// <param name="RoutineName">Routine name to query</param>
+        /// <param name="routineName">Routine name to query</param>
         /// <returns>Text of the first row of the routine, containing its name and parameters</returns>
-        public string GetRoutineParameterInfo(string RoutineName)
+        public string GetRoutineParameterInfo(string routineName)
         {
             DRAVEVIO.Robotics.Controllers.Controller c = null;
             try
@@ -31,12 +31,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         DRAVEVIO.Robotics.Controllers.RapidDomain.Routine[] routines = mod.GetRoutines();
                         foreach (DRAVEVIO.Robotics.Controllers.RapidDomain.Routine routine in routines)
                         {
-                            if (routine.Name == RoutineName)
+                            if (routine.Name == routineName)
                             {
                                 // The range starts and ends on the declaration row, so only that
                                 // one row's text is returned.
-                                string RoutineInfo = mod.GetText(new TextRange(routine.TextRange.Begin.Row, routine.TextRange.Begin.Row));
-                                return RoutineInfo;
+                                return mod.GetText(new TextRange(routine.TextRange.Begin.Row, routine.TextRange.Begin.Row));
                             }
                         }
                     }
@@ -108,7 +107,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// Returns "task/module/" for a routine, with a trailing slash so the caller can append the
         /// routine name.
         /// </summary>
-        public string GetUrlInfo(string RoutineName)
+        public string GetUrlInfo(string routineName)
         {
             Controller c = null;
             try
@@ -117,9 +116,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // so the next call asks again.
                 if (_dictInstructionDetails != null)
                 {
-                    if (_dictInstructionDetails .ContainsKey(RoutineName))
+                    if (_dictInstructionDetails .ContainsKey(routineName))
                     {                        
-                        return _dictInstructionDetails[RoutineName];
+                        return _dictInstructionDetails[routineName];
                     }
                     return string.Empty ;
                 }
@@ -160,9 +159,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     c.Dispose();
                 }
             }
-            if ( (_dictInstructionDetails !=null)  && _dictInstructionDetails.ContainsKey(RoutineName))
+            if ( (_dictInstructionDetails !=null)  && _dictInstructionDetails.ContainsKey(routineName))
             {
-                return _dictInstructionDetails[RoutineName];
+                return _dictInstructionDetails[routineName];
             }
             return string.Empty;
         }
