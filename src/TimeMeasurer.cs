@@ -32,10 +32,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             try
             {
-                int CurrentTime = Environment.TickCount;
-                // Unboxing throws when the id was never started; the empty catch swallows that,
-                // and Remove is then skipped.
-                int lastTime = (int)_table[id];
+                // An id that was never started is not in the table, and Remove then does nothing.
                 _table.Remove(id);
             }
             catch { }
