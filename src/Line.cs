@@ -171,7 +171,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     // Assumes a fixed-width font: every displayed character is one token wide, so
                     // width is token width times display length.
-                    width = (int)Math.Round((double)(_iRpdTxtAppInfo.TokenSizeInfo.Width * _fText.Length), 0);
+                    width = (int)Math.Round(_iRpdTxtAppInfo.TokenSizeInfo.Width * _fText.Length, 0);
                 }
                 catch (Exception exc)
                 {
